@@ -57,4 +57,188 @@ public class KNmModdiTests : IDisposable
         Assert.Equal(1, Login("ana", "", out salida, out error));
         Assert.Equal("Usuario o clave vacios", error);
     }
+
+    [Fact]
+    public void ApplyUpdatesThenGetRecords()
+    {
+        Login();
+        object owner = null, parametros = DBNull.Value;
+        int errores, registros;
+        Assert.Equal(DBNull.Value, cliente.AS_ApplyUpdates("clientes", new byte[] { 1, 2, 3 }, -1, out errores, ref owner));
+        Assert.Equal(0, errores);
+        Assert.Equal(new byte[] { 1, 2, 3 }, cliente.AS_GetRecords("clientes", -1, out registros, 0, null, ref parametros, ref owner));
+        Assert.Equal(3, registros);
+        Assert.Equal("", parametros);
+    }
+
+    [Fact]
+    public void GetProviderNames()
+    {
+        Login();
+        object owner = null;
+        int errores;
+        cliente.AS_ApplyUpdates("pedidos", new byte[] { 9 }, -1, out errores, ref owner);
+        Assert.Contains("pedidos", ((string)cliente.AS_GetProviderNames()).Split(','));
+    }
+
+    [Fact]
+    public void GetParams()
+    {
+        Login();
+        object owner = null;
+        int errores;
+        cliente.AS_ApplyUpdates("facturas", new byte[] { 4, 5 }, -1, out errores, ref owner);
+        Assert.Equal(new byte[] { 4, 5 }, cliente.AS_GetParams("facturas", ref owner));
+        Assert.Equal("facturas", owner);
+    }
+
+    [Fact]
+    public void RowRequest()
+    {
+        Login();
+        object owner = null;
+        Assert.Equal("fila 7", cliente.AS_RowRequest("clientes", "fila 7", 2, ref owner));
+        Assert.Equal(2, owner);
+    }
+
+    [Fact]
+    public void DataRequest()
+    {
+        Login();
+        Assert.Equal("clientes:a,b", cliente.AS_DataRequest("clientes", new object[] { "a", "b" }));
+        Assert.Equal("clientes:", cliente.AS_DataRequest("clientes", DBNull.Value));
+    }
+
+    [Fact]
+    public void Execute()
+    {
+        Login();
+        object parametros = "", owner = null;
+        cliente.AS_Execute("clientes", "depurar", ref parametros, ref owner);
+        Assert.Equal("clientes:depurar", parametros);
+    }
+
+    [Fact]
+    public void Generic()
+    {
+        Login();
+        object salida;
+        Assert.Equal(2, cliente.Generic(new object[] { "a", 1 }, out salida));
+        Assert.Equal(new object[] { "a", 1 }, salida);
+        Assert.Equal(1, cliente.Generic(DBNull.Value, out salida));
+        Assert.Equal(new object[] { "" }, salida);
+    }
+
+    [Fact]
+    public void BuscarFechaServidor()
+    {
+        Login();
+        DateTime antes = DateTime.Now;
+        Assert.InRange(cliente.BuscarFechaServidor(), antes, DateTime.Now);
+    }
+
+    [Fact]
+    public void ActualizarSalidas()
+    {
+        Login();
+        cliente.ActualizarSalidas("NM0042");
+        Assert.Contains("NM0042", AppServerStandIn.Salidas);
+    }
+
+    [Fact]
+    public void AsignaEmpresaThenBuscarPathProgramaArreglo()
+    {
+        Login();
+        object salida;
+        cliente.AsignaEmpresa(new object[] { "EMP01" });
+        cliente.BuscarPathProgramaArreglo(new object[] { "nomina", "cartera" }, "", "A", "ana", out salida);
+        Assert.Equal(new object[] { "EMP01/nomina", "EMP01/cartera" }, salida);
+    }
+
+    [Fact]
+    public void GenerarRMT()
+    {
+        Login();
+        Assert.Equal(3, cliente.GenerarRMT(new object[] { "a", "b", "c" }));
+    }
+
+    [Fact]
+    public void EjecutarSQL()
+    {
+        Login();
+        object salida;
+        string error;
+        Assert.Equal(1, cliente.EjecutarSQL(new object[] { "select 1" }, out salida, out error));
+        Assert.Equal(new object[] { "ana@: select 1" }, salida);
+    }
+
+    [Fact]
+    public void ServerFaultReachesCallerAsCOMException()
+    {
+        object salida;
+        COMException e = Assert.Throws<COMException>(() => cliente.Generic(new object[0], out salida));
+        Assert.Equal("Sesion sin ingreso: llame primero a ProgramLogin", e.Message);
+    }
+
+    void Reabrir()
+    {
+        host.Abort();
+        host = AppServerStandIn.Abrir(puerto);
+    }
+
+    [Fact]
+    public void RetriedCallsReconnectAndReplayLogin()
+    {
+        Login();
+        object owner = null, parametros = DBNull.Value, salida;
+        int n;
+        string error;
+        cliente.AS_ApplyUpdates("reconexion", new byte[] { 7 }, -1, out n, ref owner);
+        Reabrir();
+        Assert.Equal(new byte[] { 7 }, cliente.AS_GetRecords("reconexion", -1, out n, 0, "", ref parametros, ref owner));
+        Reabrir();
+        Assert.Equal(1, cliente.EjecutarSQL(new object[] { "select 1" }, out salida, out error));
+    }
+
+    [Fact]
+    public void ReplayedLoginThatFailsIsCOMException()
+    {
+        object salida, owner = null, parametros = DBNull.Value;
+        string error;
+        int n;
+        Assert.Equal(1, Login("ana", "", out salida, out error));
+        Reabrir();
+        COMException e = Assert.Throws<COMException>(() => cliente.AS_GetRecords("clientes", -1, out n, 0, "", ref parametros, ref owner));
+        Assert.Equal("Usuario o clave vacios", e.Message);
+    }
+
+    [Fact]
+    public void GenericAfterDroppedHostReportsInactivity()
+    {
+        Login();
+        Reabrir();
+        object salida;
+        COMException e = Assert.Throws<COMException>(() => cliente.Generic(new object[0], out salida));
+        Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+    }
+
+    [Fact]
+    public void ProgramLoginOnDroppedHostReturnsConnectionError()
+    {
+        Login();
+        host.Abort();
+        object salida;
+        string error;
+        Assert.Equal(0, Login("ana", "secreta", out salida, out error));
+        Assert.Equal(0, salida);
+        Assert.NotEmpty(error);
+    }
+
+    [Fact]
+    public void CallAfterDisposeIsCOMException()
+    {
+        Login();
+        cliente.Dispose();
+        Assert.Throws<COMException>(() => cliente.BuscarFechaServidor());
+    }
 }
