@@ -10,6 +10,7 @@ using KNmModdiBD.ServiceReference;
 
 namespace AppServer
 {
+    // Mono sends a FaultException's own text to the client only with IncludeExceptionDetailInFaults.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerStandIn : IKNmModdiWCF
     {
