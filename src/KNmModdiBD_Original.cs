@@ -66,20 +66,15 @@ namespace KNmModdiBD
             }
             catch (CommunicationException e)
             {
-                // Only one reconnect and retry is made; if the retried call fails as well, that
-                // exception leaves this catch block unhandled by the outer catch clauses and
-                // reaches the COM caller as is.
+                // The updates may have been applied before the connection failed, so the delta is
+                // not sent again; the session is reconnected for the next call.
                 InicializaServer();
-                Object x;
-                x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return x == null ? DBNull.Value : x;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (TimeoutException e)
             {
                 InicializaServer();
-                Object x;
-                x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return x == null ? DBNull.Value : x;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -267,7 +262,7 @@ namespace KNmModdiBD
             }
             catch (CommunicationException e)
             {
-                // Unlike the data reads and updates, a dropped connection during Execute is not
+                // Unlike the data reads, a dropped connection during Execute is not
                 // retried, so a command is never sent twice by this method.
                 throw new COMException(e.Message);
             }
@@ -305,13 +300,13 @@ namespace KNmModdiBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -505,25 +500,15 @@ namespace KNmModdiBD
             }
             catch (CommunicationException e)
             {
+                // The statement may have run before the connection failed, so it is not sent
+                // again; the session is reconnected for the next call.
                 InicializaServer();
-                Object[] pIN2;
-                Object[] pOut2;
-                int retorno2;
-                pIN2 = (object[])pDataIN;
-                retorno2 = com.EjecutarSQL(pIN2, out pOut2, out pStError);
-                pDataOUT = pOut2;
-                return retorno2;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException e)
             {
                 InicializaServer();
-                Object[] pIN2;
-                Object[] pOut2;
-                int retorno2;
-                pIN2 = (object[])pDataIN;
-                retorno2 = com.EjecutarSQL(pIN2, out pOut2, out pStError);
-                pDataOUT = pOut2;
-                return retorno2;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -542,8 +527,7 @@ namespace KNmModdiBD
             Set_Appserver(g_valueA, g_valueB);
 
             // This call goes through the public ProgramLogin, so a communication or timeout
-            // failure here returns 0 instead of throwing; 0 is not 1, and the caller goes on to
-            // retry its operation on the new channel.
+            // failure here returns 1 with its text instead of throwing.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -552,12 +536,15 @@ namespace KNmModdiBD
 
         /// <summary>
         /// Stores the endpoint values for later reconnects and replaces the channel. The previous
-        /// channel is not closed here.
+        /// channel is aborted first.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             com = new ServiceWrapper<IKNmModdiWCF>(valueA, valueB).Channel;
         }

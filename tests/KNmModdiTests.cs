@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using AppServer;
 using KNmModdiBD;
+using KNmModdiBD.ServiceReference;
 using Xunit;
 
 public class KNmModdiTests : IDisposable
@@ -190,13 +195,66 @@ public class KNmModdiTests : IDisposable
     public void RetriedCallsReconnectAndReplayLogin()
     {
         Login();
-        object owner = null, parametros = DBNull.Value, salida;
+        object owner = null, parametros = DBNull.Value;
         int n;
-        string error;
         cliente.AS_ApplyUpdates("reconexion", new byte[] { 7 }, -1, out n, ref owner);
         Reabrir();
         Assert.Equal(new byte[] { 7 }, cliente.AS_GetRecords("reconexion", -1, out n, 0, "", ref parametros, ref owner));
-        Reabrir();
+    }
+
+    /// <summary>
+    /// Records each request's operation and drops the connection instead of sending the reply
+    /// while Cortar is set, as when a call runs on the server and its reply is lost.
+    /// </summary>
+    class RespuestaPerdida : IDispatchMessageInspector, IEndpointBehavior
+    {
+        public List<string> Operaciones = new List<string>();
+        public bool Cortar;
+
+        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        {
+            Operaciones.Add(request.Headers.Action.Substring(request.Headers.Action.LastIndexOf('/') + 1));
+            return null;
+        }
+
+        public void BeforeSendReply(ref Message reply, object correlationState)
+        {
+            if (Cortar)
+            {
+                Cortar = false;
+                OperationContext.Current.Channel.Abort();
+            }
+        }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+        }
+
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+        public void Validate(ServiceEndpoint endpoint) { }
+    }
+
+    [Fact]
+    public void WritesWhoseReplyIsLostAreNotSentAgain()
+    {
+        RespuestaPerdida corte = new RespuestaPerdida();
+        host.Abort();
+        host = new ServiceHost(typeof(AppServerStandIn));
+        host.AddServiceEndpoint(typeof(IKNmModdiWCF), new NetTcpBinding(SecurityMode.None),
+            "net.tcp://localhost:" + puerto + "/IKNmModdiWCF").EndpointBehaviors.Add(corte);
+        host.Open();
+        cliente.Set_Appserver("localhost", puerto.ToString());
+        Login();
+        object owner = null, salida;
+        int errores;
+        string error;
+        corte.Cortar = true;
+        Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("clientes", new byte[] { 1 }, -1, out errores, ref owner));
+        corte.Cortar = true;
+        Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "update t set a = 1" }, out salida, out error));
+        Assert.Equal(new[] { "ProgramLogin", "AS_ApplyUpdates", "ProgramLogin", "EjecutarSQL", "ProgramLogin" }, corte.Operaciones);
         Assert.Equal(1, cliente.EjecutarSQL(new object[] { "select 1" }, out salida, out error));
     }
 
@@ -229,7 +287,7 @@ public class KNmModdiTests : IDisposable
         host.Abort();
         object salida;
         string error;
-        Assert.Equal(0, Login("ana", "secreta", out salida, out error));
+        Assert.Equal(1, Login("ana", "secreta", out salida, out error));
         Assert.Equal(0, salida);
         Assert.NotEmpty(error);
     }
