@@ -9,7 +9,6 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using AppServer;
 using KNmModdiBD;
-using KNmModdiBD.ServiceReference;
 using Xunit;
 
 public class KNmModdiTests : IDisposable
@@ -241,10 +240,8 @@ public class KNmModdiTests : IDisposable
     {
         RespuestaPerdida corte = new RespuestaPerdida();
         host.Abort();
-        host = new ServiceHost(typeof(AppServerStandIn));
-        host.AddServiceEndpoint(typeof(IKNmModdiWCF), new NetTcpBinding(SecurityMode.None),
-            "net.tcp://localhost:" + puerto + "/IKNmModdiWCF").EndpointBehaviors.Add(corte);
-        host.Open();
+        host = AppServerStandIn.Abrir(puerto, corte);
+        // Mono's channel connects when created, so the one from the constructor is tied to the old host.
         cliente.Set_Appserver("localhost", puerto.ToString());
         Login();
         object owner = null, salida;

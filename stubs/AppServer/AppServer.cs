@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 using KNmModdiBD.ServiceReference;
 
@@ -26,11 +27,13 @@ namespace AppServer
         string usuario;
         string empresa;
 
-        public static ServiceHost Abrir(int puerto)
+        public static ServiceHost Abrir(int puerto, IEndpointBehavior comportamiento = null)
         {
             ServiceHost host = new ServiceHost(typeof(AppServerStandIn));
-            host.AddServiceEndpoint(typeof(IKNmModdiWCF), new NetTcpBinding(SecurityMode.None),
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKNmModdiWCF), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + puerto + "/IKNmModdiWCF");
+            if (comportamiento != null)
+                endpoint.EndpointBehaviors.Add(comportamiento);
             host.Open();
             return host;
         }
