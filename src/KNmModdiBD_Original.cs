@@ -45,8 +45,8 @@ namespace KNmModdiBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         //IAppServer
         public Object AS_ApplyUpdates(String ProviderName, Object Delta, Int32 MaxErrors, out Int32 ErrorCount, ref Object OwnerData)
@@ -524,7 +524,7 @@ namespace KNmModdiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // This call goes through the public ProgramLogin, so a communication or timeout
             // failure here returns 1 with its text instead of throwing.
@@ -540,8 +540,8 @@ namespace KNmModdiBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
