@@ -177,9 +177,7 @@ namespace KNmModdiBD
         {
             try
             {
-                Object r;
-                r = com.AS_GetProviderNames();
-                return r;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -287,8 +285,8 @@ namespace KNmModdiBD
                 int retValue;
                 // Throws InvalidCastException inside the try block if the caller does not pass an
                 // array; that is rethrown as a COMException.
-                object[] pDataIN = (object[])p_data_in, pDataOUT;
-                retValue = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                object[] pDataOUT;
+                retValue = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return retValue;
             }
@@ -406,8 +404,8 @@ namespace KNmModdiBD
         {
             try
             {
-                Object[] pAux = (object[])pArrPrograma, pOut;
-                com.BuscarPathProgramaArreglo(pAux, pStParams, pStTipUsua, pStCodUsua, out pOut);
+                Object[] pOut;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pOut);
                 pDataOUT = pOut;
             }
             catch (FaultException e)
@@ -432,11 +430,7 @@ namespace KNmModdiBD
         {
             try
             {
-                Object[] pIN = (object[])pDataIN;
-                int pReturn;
-
-                pReturn = com.GenerarRMT(pIN);
-                return pReturn;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -460,8 +454,7 @@ namespace KNmModdiBD
         {
             try
             {
-                Object[] pIN = (object[])pDataIN;
-                com.AsignaEmpresa(pIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -483,14 +476,12 @@ namespace KNmModdiBD
 
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
         {
-            Object[] pIN;
             Object[] pOut;
             int retorno;
 
             try
             {
-                pIN = (object[])pDataIN;
-                retorno = com.EjecutarSQL(pIN, out pOut, out pStError);
+                retorno = com.EjecutarSQL((object[])pDataIN, out pOut, out pStError);
                 pDataOUT = pOut;
                 return retorno;
             }
