@@ -93,7 +93,7 @@ namespace KNmModdiBD
                 Params = "";
             // Wraps any non-array value, including the empty string substituted above, into a
             // one-element array, because the service contract takes Params as object[].
-            if (!(Params is object[]) || Params is DBNull)
+            if (!(Params is object[]))
             {
                 obj = new Object[1];
                 obj[0] = Params;
