@@ -184,10 +184,10 @@ public class KNmModdiTests : IDisposable
         Assert.Equal("Sesion sin ingreso: llame primero a ProgramLogin", e.Message);
     }
 
-    void Reabrir()
+    void Reabrir(IEndpointBehavior comportamiento = null)
     {
         host.Abort();
-        host = AppServerStandIn.Abrir(puerto);
+        host = AppServerStandIn.Abrir(puerto, comportamiento);
     }
 
     [Fact]
@@ -239,8 +239,7 @@ public class KNmModdiTests : IDisposable
     public void WritesWhoseReplyIsLostAreNotSentAgain()
     {
         RespuestaPerdida corte = new RespuestaPerdida();
-        host.Abort();
-        host = AppServerStandIn.Abrir(puerto, corte);
+        Reabrir(corte);
         // Mono's channel connects when created, so the one from the constructor is tied to the old host.
         cliente.Set_Appserver("localhost", puerto.ToString());
         Login();
